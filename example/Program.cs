@@ -57,7 +57,7 @@ namespace Example
                     new OrderCombo
                     {
                         SourceActionId = tagged.SourceActionId,
-                        OrderRootItemsByGroups = new Dictionary<ComboGroupIdAndName, Guid> { { new ComboGroupIdAndName { Name = "Main" }, items[0].Id } },
+                        OrderRootItemsByGroups = new Dictionary<ComboGroupIdAndName, Guid> { { new ComboGroupIdAndName(), items[0].Id } },
                     },
                 },
             };

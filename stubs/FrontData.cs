@@ -77,8 +77,6 @@ namespace Resto.Front.Api.Data.Orders
 
     public sealed class ComboGroupIdAndName
     {
-        public Guid Id { get; set; }
-        public string Name { get; set; }
     }
 }
 
@@ -86,7 +84,6 @@ namespace Resto.Front.Api.Data.Payments
 {
     public enum PaymentTypeKind
     {
-        Cash,
         WriteOff
     }
 
