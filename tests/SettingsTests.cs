@@ -19,6 +19,10 @@ namespace Tests
             Assert.Equal("file:///combos.json", manager.GetSection<ComboServiceFields>("ComboService").Url);
             Assert.Throws<CalvaraConfigurationException>(() => manager.GetValue("CrmId"));
             Assert.Throws<FileNotFoundException>(() => new XmlSettingsProvider(_path + ".missing").ParseSettings());
+            using (new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.NotNull(new XmlSettingsProvider(_path).ParseSettings());
+            }
         }
 
         [Fact]

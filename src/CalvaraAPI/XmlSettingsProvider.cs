@@ -29,7 +29,7 @@ namespace Resto.Front.Api.KitchenOrderUpdater
 
             var serializer = new XmlSerializer(typeof(CalvaraSettings));
 
-            using (var fileStream = new FileStream(_xmlFilePath, FileMode.Open))
+            using (var fileStream = new FileStream(_xmlFilePath, FileMode.Open, FileAccess.Read))
             {
                 var result = (CalvaraSettings)serializer.Deserialize(fileStream);
                 return result;
