@@ -17,7 +17,7 @@ namespace Resto.Front.Api.KitchenOrderUpdater
 
         public string GetValue(string paramName)
         {
-            var parameter = _settings.Section.SelectMany(ax => ax.Param).SingleOrDefault(bx => bx.Name == paramName);
+            var parameter = _settings.Section.SelectMany(x => x.Param).SingleOrDefault(x => x.Name == paramName);
 
             if (parameter == null)
             {
@@ -37,7 +37,7 @@ namespace Resto.Front.Api.KitchenOrderUpdater
 
             var settings = Activator.CreateInstance<T>();
 
-            var section = _settings.Section.First(ax => ax.Name == sectionName);
+            var section = _settings.Section.First(x => x.Name == sectionName);
 
             foreach (var parameter in section.Param)
             {
