@@ -308,8 +308,7 @@ namespace Resto.Front.Api.KitchenOrderUpdater
                     status = string.Empty;
                 }
 
-                var externalDataKey = ExternalDataKeys.OrderStatusKey;
-                UpdateKitchenExternalDataIfNeed(ctx, externalDataKey, status);
+                UpdateKitchenExternalDataIfNeed(ctx, ExternalDataKeys.OrderStatusKey, status);
             }
             catch (Exception ex)
             {

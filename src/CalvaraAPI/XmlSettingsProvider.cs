@@ -31,8 +31,7 @@ namespace Resto.Front.Api.KitchenOrderUpdater
 
             using (var fileStream = new FileStream(_xmlFilePath, FileMode.Open, FileAccess.Read))
             {
-                var result = (CalvaraSettings)serializer.Deserialize(fileStream);
-                return result;
+                return (CalvaraSettings)serializer.Deserialize(fileStream);
             }
         }
     }

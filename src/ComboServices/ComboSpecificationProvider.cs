@@ -54,8 +54,7 @@ namespace Resto.Front.Api.KitchenOrderUpdater
         public IReadOnlyList<ComboSpecification> GetCombosWithKitchenTags()
         {
             var cachedCombos = GetAvailableCachedCombos();
-            var comboWithKitchenTags = cachedCombos.Where(x => string.IsNullOrWhiteSpace(x.KitchenTag) == false).ToList();
-            return comboWithKitchenTags;
+            return cachedCombos.Where(x => string.IsNullOrWhiteSpace(x.KitchenTag) == false).ToList();
         }
     }
 }

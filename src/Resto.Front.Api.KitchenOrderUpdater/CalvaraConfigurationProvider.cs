@@ -39,10 +39,7 @@ namespace Resto.Front.Api.KitchenOrderUpdater
         throw new ArgumentException($"More than one parameter with the name '{paramName}' was found.");
       }
 
-      var parameter = parameters.Single();
-      var paramValue = parameter.Attribute("value")?.Value;
-
-      return paramValue;
+      return parameters.Single().Attribute("value")?.Value;
     }
 
     public T GetSection<T>(string sectionName) where T : new()
